@@ -1118,10 +1118,8 @@ namespace Tribes
             // This limits the local high-score table drawn on screen 1 to five rows.
             RowMax = 5;
 
-			NewLevel();
-
-            // DungeonsDone is reset only after NewLevel has run. Any RandomDungeon call made
-            // inside NewLevel still sees the previous game's marks.
+            // DungeonsDone is reset before NewLevel runs, so that its RandomDungeon call does not
+            // see the previous game's marks.
             for (int i = 0; i < 15; i++)
                 DungeonsDone[i] = false;
 
@@ -1129,6 +1127,8 @@ namespace Tribes
             // are current.
             DungeonsDone[3] = true;
             DungeonsDone[12] = true;
+
+			NewLevel();
 		}
 	}
 

@@ -974,6 +974,10 @@ namespace Tribes
 							{
 								this.bInternetHiScore = true;
 								this.bInternetHiScoreHint = true;
+								this.LobbyThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.LobbyLooker));
+								this.LobbyThread.Name = "Get HiScore Thread";
+								this.LobbyThread.IsBackground = true;
+								this.LobbyThread.Start();
 							}
 							else
 							{

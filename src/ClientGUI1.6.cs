@@ -823,7 +823,10 @@ namespace Tribes
                 { return null; }
                 System.IO.StreamReader sr =
                  new System.IO.StreamReader(webResponse.GetResponseStream());
-                return sr.ReadToEnd().Trim();
+                string reply = sr.ReadToEnd().Trim();
+                // Closing the response frees its connection for the next request.
+                webResponse.Close();
+                return reply;
             }
             catch (WebException)
             {
@@ -982,6 +985,24 @@ namespace Tribes
             Stern1 = 0,
             Stern2 = 1,
             DoppelStern = 2,
+            // Ground values are wall codes plus one (FreeWay reads Ground - 1). A corner a player
+            // has just entered is closed again: Free1..Free4 at (12,6), (2,6), (2,1), (12,1).
+            Free2 = 9,
+            Free4 = 10,
+            Free1 = 11,
+            Free3 = 12,
+            // While a player walks in, its corner opens toward the entry cell: one wall, left
+            // in column 2 and right in column 12.
+            Bridge1_5 = 14,
+            Bridge2_6 = 16,
+            // The open west and east gates at (1,3) and (13,3).
+            Gittertor = 17,
+            Gittertor2 = 19,
+            // Life markers of players 2 and 1.
+            PfeilLauf1_h = 21,
+            PfeilLauf1_v = 22,
+            Questionmark = 44,
+            Sphinx = 45,
         }
 
         public struct TileInstance

@@ -1,0 +1,122 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Tribes.Tests
+{
+    public class HiScoreTests
+    {
+        // Runs stubs/halloffame.py on a free port of 127.0.0.1 and sends the game's requests there.
+        private sealed class HallOfFameServer : IDisposable
+        {
+            private readonly Process process;
+            public readonly string Proxy;
+
+            public HallOfFameServer()
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "stubs", "halloffame.py")))
+                    dir = Path.GetDirectoryName(dir);
+                process = Process.Start(new ProcessStartInfo("python3", Path.Combine(dir, "stubs", "halloffame.py") + " " + port) { UseShellExecute = false });
+                Proxy = "http://127.0.0.1:" + port;
+                WebRequest.DefaultWebProxy = new WebProxy(Proxy);
+                Game.Until(() =>
+                {
+                    try { new TcpClient("127.0.0.1", port).Close(); return true; }
+                    catch (SocketException) { return false; }
+                }, 10);
+            }
+
+            public void Add(string leader, string tribe, string difficulty, string fame)
+            {
+                new WebClient().UploadString("http://www.halloffame.example/AddGreatHallOfFame.php",
+                    "Leader=" + leader + "&Tribe=" + tribe + "&Difficulty=" + difficulty + "&Fame=" + fame);
+            }
+
+            public void Dispose()
+            {
+                process.Kill();
+            }
+        }
+
+        private static ClientGUI1.HiScoreTyp Row(ArrayList table, int i)
+        {
+            return (ClientGUI1.HiScoreTyp)table[i];
+        }
+
+        [Fact]
+        public void AFinishedGameSavesTheInitialsAndUploadsThemToTheWorldList()
+        {
+            using (HallOfFameServer server = new HallOfFameServer())
+            using (Game game = new Game())
+            {
+                server.Add("3", "3", "3", "012000");
+                ClientGUI1 form = game.Start();
+                Game.Until(() => form.Phase == 16);
+
+                // Reaching dungeon 6 fetches the world list.
+                form.PlayerMax = 1;
+                form.Dungeon = 4;
+                form.Phase = 12;
+                Game.Until(() => form.bInternetHiScoreLoaded);
+                Assert.Equal(12000, Row(form.WorldHiScore, 0).Score);
+                Assert.Equal(2, Row(form.WorldHiScore, 0).Char1);
+
+                // Game over with 9000 points: second on the local table, second on the world list.
+                Game.Until(() => form.Phase == 10);
+                form.Phase = 9;
+                Thread.Sleep(200);
+                ClientGUI1.PlayerTyp player = Game.Player(form, 0);
+                player.Score = 9000;
+                player.Modus = 5;
+                player.HiScoreRank = -1;
+                form.Player[0] = player;
+                Game.Until(() => form.Phase == 15);
+                Assert.Equal(9000, Row(form.HiScore, 1).Score);
+
+                Game.Tap(0xD0); // next letter: B
+                Game.Tap(0x9D);
+                Game.Tap(0x9D);
+                Game.Tap(0xD0);
+                Game.Tap(0xD0);
+                Game.Tap(0x9D);
+                Game.Until(() => form.Phase == 18);
+                Game.Until(() => Row(form.WorldHiScore, 1).Score == 9000);
+                Assert.Equal(1, Row(form.WorldHiScore, 1).Char1);
+                Assert.Equal(2, Row(form.WorldHiScore, 1).Char3);
+                game.Close();
+
+                using (Game again = new Game(game.Folder))
+                {
+                    ClientGUI1.HiScoreTyp row = Row(again.Start().HiScore, 1);
+                    Assert.Equal(new[] { 9000, 1, 0, 2 }, new[] { row.Score, row.Char1, row.Char2, row.Char3 });
+                }
+            }
+        }
+
+        [Fact]
+        public void AWorldListThatCannotBeReadIsNotLoaded()
+        {
+            using (HallOfFameServer server = new HallOfFameServer())
+            {
+                server.Add("A", "B", "C", "5000");
+                ClientGUI1 form = Game.Offline(1, 0);
+                form.WorldHiScore = new ArrayList();
+                for (int i = 0; i < 24; i++)
+                    form.WorldHiScore.Add(new ClientGUI1.HiScoreTyp());
+                form.LobbyLooker();
+                Assert.False(form.bInternetHiScoreLoaded);
+                Assert.False(form.bInternetHiScoreLoading);
+            }
+        }
+    }
+}
