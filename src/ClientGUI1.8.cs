@@ -123,9 +123,10 @@ namespace Tribes
                             player.Modus = 1;
                         break;
                     case 3:
-                        player.bMove = dir >= 0;
                         if (dir >= 0)
                             player.dir2 = dir == player.dir ? -1 : dir;
+                        // On a cell a new direction is taken before the next step, not after it.
+                        player.bMove = dir >= 0 && (player.dir2 < 0 || player.dx != 0 || player.dy != 0);
                         if (fire && player.fmode == 0 && player.ShotReload == 0)
                         {
                             player.fmode = 1;

@@ -190,7 +190,7 @@ namespace Tribes
             {
                 ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)Player[j];
                 if (player.Modus == 3 && (player.x == monster.x || player.y == monster.y)
-                    && GetDir4(monster.x, monster.y, player.x, player.y) == monster.dir * 2 && RandNext(2) == 0)
+                    && GetDir4(monster.x, monster.y, player.x, player.y) == monster.dir * 2 && RandNext(4) == 0)
                 {
                     monster.fmode = 1;
                     monster.fdir = monster.dir;

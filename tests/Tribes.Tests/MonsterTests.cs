@@ -16,10 +16,17 @@ namespace Tribes.Tests
         }
 
         [Fact]
-        public void MonstersWalkOnlyWhereTheWallsLetThem()
+        public void MonstersWalkOnlyWhereTheWallsLetThemAndFireAtAPlayerInLine()
         {
             ClientGUI1 form = Game.Offline(1, 0);
+            ClientGUI1.PlayerTyp player = Game.Player(form, 0);
+            player.Modus = 3;
+            player.x = 7;
+            player.y = 3;
+            player.PvsPImunCtr = int.MaxValue; // never killed here
+            form.Player[0] = player;
             int crossings = 0;
+            int shots = 0;
             for (int round = 0; round < 20000; round++)
             {
                 ClientGUI1.MonsterTyp[] before = (ClientGUI1.MonsterTyp[])form.Monster.ToArray(typeof(ClientGUI1.MonsterTyp));
@@ -30,6 +37,12 @@ namespace Tribes.Tests
                     ClientGUI1.MonsterTyp a = before[i];
                     ClientGUI1.MonsterTyp b = Game.Monster(form, i);
                     Assert.True(b.dx == 0 || b.dy == 0);
+                    if (a.fmode == 0 && b.fmode == 1)
+                    {
+                        Assert.Equal(b.dir, b.fdir);
+                        Assert.Equal(form.GetDir(b.fx, b.fy, 7, 3), b.fdir * 2);
+                        shots++;
+                    }
                     if (a.Modus != 0 || (a.x == b.x && a.y == b.y))
                         continue;
                     Assert.InRange(b.x, 2, 12);
@@ -45,6 +58,7 @@ namespace Tribes.Tests
                 }
             }
             Assert.True(crossings > 100);
+            Assert.True(shots > 0);
         }
 
         [Fact]
@@ -62,15 +76,19 @@ namespace Tribes.Tests
                 int lives = player.Live;
                 for (int i = 0; i < form.MonsterMax; i++)
                 {
+                    // A monster far off in a corner, its shot in flight toward the player.
                     ClientGUI1.MonsterTyp monster = Game.Monster(form, i);
                     monster.Modus = i == 0 ? 0 : 5;
-                    monster.x = 3;
-                    monster.y = 4;
-                    monster.dir = 1;
+                    monster.x = 2;
+                    monster.y = 1;
+                    monster.fmode = 1;
+                    monster.fx = 5;
+                    monster.fy = 4;
+                    monster.fdir = 1;
                     form.Monster[i] = monster;
                 }
-                bool shot = false;
-                Rounds(form, 5000, () => (shot |= Game.Monster(form, 0).fmode > 0) && Game.Player(form, 0).Modus == 4);
+                Rounds(form, 200, () => Game.Player(form, 0).Modus == 4);
+                Assert.Equal(0, Game.Monster(form, 0).fmode);
                 Assert.Equal(deathMatch ? lives : lives - 1, Game.Player(form, 0).Live);
             }
         }
