@@ -168,17 +168,19 @@ namespace Tribes
                 step = 1;
             monster.dx += dirx[monster.dir * 2] * step;
             monster.dy += diry[monster.dir * 2] * step;
-            if (Math.Abs(monster.dx) == 32)
-            {
-                monster.x += monster.dx / 32;
-                monster.dx = 0;
-            }
-            if (Math.Abs(monster.dy) == 32)
-            {
-                monster.y += monster.dy / 32;
-                monster.dy = 0;
-            }
+            CrossCell(ref monster.x, ref monster.dx);
+            CrossCell(ref monster.y, ref monster.dy);
             monster.Animat = (Math.Abs(monster.dx) + Math.Abs(monster.dy)) / 11 % 3;
+        }
+
+        // An offset that reaches +-32 moves on to the next cell.
+        private static void CrossCell(ref int cell, ref int offset)
+        {
+            if (Math.Abs(offset) == 32)
+            {
+                cell += offset / 32;
+                offset = 0;
+            }
         }
 
         // Fires at a player in its line ahead, one shot at a time; the Worluk does not fire.
@@ -215,16 +217,8 @@ namespace Tribes
                 {
                     monster.fdx += dirx[monster.fdir * 2] * 8;
                     monster.fdy += diry[monster.fdir * 2] * 8;
-                    if (Math.Abs(monster.fdx) == 32)
-                    {
-                        monster.fx += monster.fdx / 32;
-                        monster.fdx = 0;
-                    }
-                    if (Math.Abs(monster.fdy) == 32)
-                    {
-                        monster.fy += monster.fdy / 32;
-                        monster.fdy = 0;
-                    }
+                    CrossCell(ref monster.fx, ref monster.fdx);
+                    CrossCell(ref monster.fy, ref monster.fdy);
                 }
                 else
                     monster.fmode = 0;

@@ -99,6 +99,29 @@ namespace Tribes.Tests
             return form;
         }
 
+        // Player 1 in play (Modus 3) standing on a cell.
+        public static void PutPlayer(ClientGUI1 form, int x, int y, int dir)
+        {
+            ClientGUI1.PlayerTyp player = Player(form, 0);
+            player.Modus = 3;
+            player.x = x;
+            player.y = y;
+            player.dx = player.dy = 0;
+            player.dir = dir;
+            form.Player[0] = player;
+        }
+
+        // The first monster slot as the test sets it up; the others out (Modus 5).
+        public static void OnlyMonster(ClientGUI1 form, Func<ClientGUI1.MonsterTyp, ClientGUI1.MonsterTyp> setUp)
+        {
+            for (int i = 0; i < form.MonsterMax; i++)
+            {
+                ClientGUI1.MonsterTyp monster = Monster(form, i);
+                monster.Modus = 5;
+                form.Monster[i] = i == 0 ? setUp(monster) : monster;
+            }
+        }
+
         public static ClientGUI1.PlayerTyp Player(ClientGUI1 form, int i)
         {
             return (ClientGUI1.PlayerTyp)form.Player[i];

@@ -19,10 +19,8 @@ namespace Tribes.Tests
         public void MonstersWalkOnlyWhereTheWallsLetThemAndFireAtAPlayerInLine()
         {
             ClientGUI1 form = Game.Offline(1, 0);
+            Game.PutPlayer(form, 7, 3, 0);
             ClientGUI1.PlayerTyp player = Game.Player(form, 0);
-            player.Modus = 3;
-            player.x = 7;
-            player.y = 3;
             player.PvsPImunCtr = int.MaxValue; // never killed here
             form.Player[0] = player;
             int crossings = 0;
@@ -68,25 +66,20 @@ namespace Tribes.Tests
             {
                 ClientGUI1 form = Game.Offline(1, 12);
                 form.bDeathMatch = deathMatch;
-                ClientGUI1.PlayerTyp player = Game.Player(form, 0);
-                player.Modus = 3;
-                player.x = 9;
-                player.y = 4;
-                form.Player[0] = player;
-                int lives = player.Live;
-                for (int i = 0; i < form.MonsterMax; i++)
+                Game.PutPlayer(form, 9, 4, 0);
+                int lives = Game.Player(form, 0).Live;
+                // A monster far off in a corner, its shot in flight toward the player.
+                Game.OnlyMonster(form, monster =>
                 {
-                    // A monster far off in a corner, its shot in flight toward the player.
-                    ClientGUI1.MonsterTyp monster = Game.Monster(form, i);
-                    monster.Modus = i == 0 ? 0 : 5;
+                    monster.Modus = 0;
                     monster.x = 2;
                     monster.y = 1;
                     monster.fmode = 1;
                     monster.fx = 5;
                     monster.fy = 4;
                     monster.fdir = 1;
-                    form.Monster[i] = monster;
-                }
+                    return monster;
+                });
                 Rounds(form, 200, () => Game.Player(form, 0).Modus == 4);
                 Assert.Equal(0, Game.Monster(form, 0).fmode);
                 Assert.Equal(deathMatch ? lives : lives - 1, Game.Player(form, 0).Live);
@@ -131,15 +124,14 @@ namespace Tribes.Tests
         public void TheWorlukEscapesThroughAGateAndTheDungeonEndsWithoutDoubleScore()
         {
             ClientGUI1 form = Game.Offline(1, 1);
-            for (int i = 0; i < form.MonsterMax; i++)
+            Game.OnlyMonster(form, monster =>
             {
-                ClientGUI1.MonsterTyp monster = Game.Monster(form, i);
-                monster.Modus = i == 0 ? 0 : 5;
+                monster.Modus = 0;
                 monster.Typ = (int)ClientGUI1.MonsterType.Worluk;
                 monster.x = 7;
                 monster.y = 5;
-                form.Monster[i] = monster;
-            }
+                return monster;
+            });
             form.bWorluk = true;
             form.bDSD = true;
             Rounds(form, 50000, () => form.bEscaped);

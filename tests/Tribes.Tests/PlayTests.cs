@@ -49,19 +49,13 @@ namespace Tribes.Tests
                 {
                     for (int dir = 0; dir < 4; dir++)
                     {
-                        ClientGUI1.PlayerTyp player = Game.Player(form, 0);
-                        player.Modus = 3;
-                        player.x = x;
-                        player.y = y;
-                        player.dx = player.dy = 0;
-                        player.dir = dir;
-                        form.Player[0] = player;
+                        Game.PutPlayer(form, x, y, dir);
                         bool free = form.FreeWay(x, y, dir, false) == 0;
                         Game.PressKey(keys[dir], 1);
                         for (int tick = 0; tick < 4; tick++)
                             form.WorkPlayers();
                         Game.PressKey(keys[dir], 0);
-                        player = Game.Player(form, 0);
+                        ClientGUI1.PlayerTyp player = Game.Player(form, 0);
                         bool moved = player.x != x || player.y != y || player.dx != 0 || player.dy != 0;
                         Assert.True(free == moved, "(" + x + "," + y + ") dir " + dir);
                         if (moved)
@@ -77,21 +71,15 @@ namespace Tribes.Tests
         public void APlayersShotKillsAMonsterForItsScore()
         {
             ClientGUI1 form = Game.Offline(1, 12);
-            ClientGUI1.PlayerTyp player = Game.Player(form, 0);
-            player.Modus = 3;
-            player.x = 4;
-            player.y = 4;
-            player.dir = 1;
-            form.Player[0] = player;
-            for (int i = 0; i < form.MonsterMax; i++)
+            Game.PutPlayer(form, 4, 4, 1);
+            Game.OnlyMonster(form, monster =>
             {
-                ClientGUI1.MonsterTyp monster = Game.Monster(form, i);
-                monster.Modus = i == 0 ? 0 : 5;
+                monster.Modus = 0;
                 monster.Typ = 1;
                 monster.x = 8;
                 monster.y = 4;
-                form.Monster[i] = monster;
-            }
+                return monster;
+            });
             Game.PressKey(0x9D, 1);
             form.WorkPlayers();
             Game.PressKey(0x9D, 0);
