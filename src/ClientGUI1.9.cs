@@ -126,7 +126,7 @@ namespace Tribes
                 dir = monster.y > 3 ? 0 : monster.y < 3 ? 2 : monster.x < 7 ? 3 : 1;
             else if (RandNext(4) == 0)
                 dir = -1;
-            while (dir < 0 || dir > 3 || !MonsterWay(monster.x, monster.y, dir))
+            while (dir < 0 || !MonsterWay(monster.x, monster.y, dir))
                 dir = GetFreeDir(monster.x, monster.y);
             return dir;
         }
