@@ -403,7 +403,8 @@ namespace Tribes
 
         /// <summary>
         /// Two-player version of initials entry. Here player 1 reads stick 0 and player 2 reads
-        /// stick 1. Player 1 is always read; player 2 is read only when PlayerMax is exactly 2.
+        /// stick 1. Player 1 is always read but confirms a letter only with a rank; player 2 is
+        /// read only when PlayerMax is exactly 2 and it has a rank.
         /// </summary>
         void ReadHiScoreInputDuo()
         {
@@ -461,12 +462,11 @@ namespace Tribes
             if (CheckKey(0x9d) || CheckKey(0x9c) || WFire || WFire2)
             {
                 PlayerTyp P = (PlayerTyp)Player[0];
-                if (detrigger1 == 0)
+                // As in ReadHiScoreInputQuartett, a player without a rank types no initials.
+                if (detrigger1 == 0 && P.HiScoreRank >= 0)
                 {
                     detrigger1 = 5;
                     PlayLobbySound(2);
-                    // P.HiScoreRank is used as an index with no range check. Callers must make
-                    // sure a player reaching this point has a rank inside HiScore.
                     HiScoreTyp P2 = (HiScoreTyp)HiScore[P.HiScoreRank];
                     switch (P.HiScorePos)
                     {
@@ -480,7 +480,7 @@ namespace Tribes
             }
 
 
-            if (PlayerMax == 2)
+            if (PlayerMax == 2 && ((PlayerTyp)Player[1]).HiScoreRank >= 0)
             {
                 WLeft = false;
                 WRight = false;

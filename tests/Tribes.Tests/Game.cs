@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -141,6 +142,32 @@ namespace Tribes.Tests
                 Assert.True(DateTime.Now < end, "timed out, line " + line);
                 Thread.Sleep(20);
             }
+        }
+
+        // Sets one appSettings entry of the config file that Form1_Load reads.
+        public static void Setting(string key, string value)
+        {
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove(key);
+            config.AppSettings.Settings.Add(key, value);
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+            // Mono's RefreshSection does nothing: it keeps the configuration that it read first
+            // until this field is emptied.
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            FieldInfo cached = system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (cached != null)
+                cached.SetValue(system, null);
+        }
+
+        // Clicks a button of the form on its own thread, then runs after() there too.
+        public static T Click<T>(ClientGUI1 form, string button, Func<T> after)
+        {
+            return (T)form.Invoke(new Func<T>(() =>
+            {
+                ((Button)form.Controls.Find(button, true)[0]).PerformClick();
+                return after();
+            }));
         }
 
         public static void Tap(int key)

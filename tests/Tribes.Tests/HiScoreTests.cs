@@ -104,6 +104,45 @@ namespace Tribes.Tests
         }
 
         [Fact]
+        public void OfTwoPlayersOnlyTheRankedOneTypesInitials()
+        {
+            using (Game game = new Game())
+            {
+                ClientGUI1 form = game.Start();
+                int[] fire = { 0x9C, 0x1D }; // keypad Enter, left Ctrl
+                for (int unranked = 0; unranked < 2; unranked++)
+                {
+                    Game.Until(() => form.Phase == 16 || form.Phase == 3);
+                    Game.Tap(0x39); // Space: a two-player game
+                    Game.Until(() => form.Phase == 10);
+
+                    // Game over: the unranked player has 1500 points, less than the last row.
+                    int score = 3000 + 1000 * unranked;
+                    form.Phase = 9;
+                    Thread.Sleep(200);
+                    for (int p = 0; p < 2; p++)
+                    {
+                        ClientGUI1.PlayerTyp player = Game.Player(form, p);
+                        player.Score = p == unranked ? 1500 : score;
+                        player.Modus = 5;
+                        form.Player[p] = player;
+                    }
+                    Game.Until(() => form.Phase == 15);
+
+                    int ranked = fire[1 - unranked];
+                    Game.Tap(fire[unranked]);
+                    Game.Tap(ranked);
+                    Game.Tap(unranked == 0 ? 0x1F : 0xD0); // next letter: B
+                    Game.Tap(ranked);
+                    Game.Tap(ranked);
+                    Game.Until(() => form.Phase != 15);
+                    string row = new StringEncryption().DeCodeString(File.ReadAllLines(Path.Combine(game.Folder, "HallOfFame.txt"))[4]);
+                    Assert.Equal(score + ";0;1;0", row.Trim());
+                }
+            }
+        }
+
+        [Fact]
         public void AWorldListThatCannotBeReadIsNotLoaded()
         {
             using (HallOfFameServer server = new HallOfFameServer())
