@@ -53,6 +53,22 @@ namespace Tribes.Tests
             return (ClientGUI1.HiScoreTyp)table[i];
         }
 
+        // Ends the running game with these scores, one a player, and waits for the initials.
+        private static void GameOver(ClientGUI1 form, params int[] scores)
+        {
+            form.Phase = 9;
+            Thread.Sleep(200);
+            for (int p = 0; p < scores.Length; p++)
+            {
+                ClientGUI1.PlayerTyp player = Game.Player(form, p);
+                player.Score = scores[p];
+                player.Modus = 5;
+                player.HiScoreRank = -1;
+                form.Player[p] = player;
+            }
+            Game.Until(() => form.Phase == 15);
+        }
+
         [Fact]
         public void AFinishedGameSavesTheInitialsAndUploadsThemToTheWorldList()
         {
@@ -73,14 +89,7 @@ namespace Tribes.Tests
 
                 // Game over with 9000 points: second on the local table, second on the world list.
                 Game.Until(() => form.Phase == 10);
-                form.Phase = 9;
-                Thread.Sleep(200);
-                ClientGUI1.PlayerTyp player = Game.Player(form, 0);
-                player.Score = 9000;
-                player.Modus = 5;
-                player.HiScoreRank = -1;
-                form.Player[0] = player;
-                Game.Until(() => form.Phase == 15);
+                GameOver(form, 9000);
                 Assert.Equal(9000, Row(form.HiScore, 1).Score);
 
                 Game.Tap(0xD0); // next letter: B
@@ -118,16 +127,7 @@ namespace Tribes.Tests
 
                     // Game over: the unranked player has 1500 points, less than the last row.
                     int score = 3000 + 1000 * unranked;
-                    form.Phase = 9;
-                    Thread.Sleep(200);
-                    for (int p = 0; p < 2; p++)
-                    {
-                        ClientGUI1.PlayerTyp player = Game.Player(form, p);
-                        player.Score = p == unranked ? 1500 : score;
-                        player.Modus = 5;
-                        form.Player[p] = player;
-                    }
-                    Game.Until(() => form.Phase == 15);
+                    GameOver(form, unranked == 0 ? 1500 : score, unranked == 1 ? 1500 : score);
 
                     int ranked = fire[1 - unranked];
                     Game.Tap(fire[unranked]);
