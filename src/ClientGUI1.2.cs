@@ -248,10 +248,9 @@ namespace Tribes
                     // Outside bonus rounds the video background is reset every frame. The form
                     // colour is written only when it differs, which avoids a repaint on every
                     // frame.
+                    SetVideoBackColor(0, 0, 0);
                     if (!bFull)
                     {
-                        SetVideoBackColor(0, 0, 0);
-
                         if (this.BackColor != Color.Black)
                         {
                             this.BackColor = Color.Black;

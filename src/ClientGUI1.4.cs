@@ -643,6 +643,17 @@ namespace Tribes
 							entry.Char3 = -1;
 							this.HiScore[i] = entry;
 							changed = true;
+							// Earlier players' rows moved down with the shift; a row pushed off
+							// row 4 leaves its player without one.
+							for (int q = 0; q < p; q++)
+							{
+								ClientGUI1.PlayerTyp earlier = (ClientGUI1.PlayerTyp)this.Player[q];
+								if (earlier.HiScoreRank >= i && earlier.HiScoreRank <= 4)
+								{
+									earlier.HiScoreRank = earlier.HiScoreRank < 4 ? earlier.HiScoreRank + 1 : -1;
+									this.Player[q] = earlier;
+								}
+							}
 							player.HiScoreRank = i;
 							player.HiScorePos = 0;
 							player.HiScoreValue = 0;
@@ -898,7 +909,7 @@ namespace Tribes
 
 							// Initials are asked for only when the score changed and the game was
 							// neither a death match nor flagged as cheated.
-							if (!this.CheckHiScore() || this.bHighScoreCheated || this.bDeathMatch)
+							if (this.bHighScoreCheated || this.bDeathMatch || !this.CheckHiScore())
 							{
 								this.Phase = 2;
 							}

@@ -284,9 +284,9 @@ namespace Tribes
                             }
 
                             if (detrigger3 > 0) detrigger3--;
-                            // Key 0x1d is also one of player 2's confirm keys, so in four-player
-                            // mode it confirms for both players at once.
-                            if (CheckKey(0x39) || CheckKey(0x1d) || (WFire | WFire2))
+                            // Key 0x1d is player 2's confirm key in four-player mode, so only
+                            // Space confirms for this player.
+                            if (CheckKey(0x39) || (WFire | WFire2))
                             {
                                 if (detrigger3 == 0)
                                 {

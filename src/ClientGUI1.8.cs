@@ -16,7 +16,7 @@ namespace Tribes
         {
             new[] { new[] { 0x48 }, new[] { 0x4d }, new[] { 0x50 }, new[] { 0x4b }, new[] { 0x9c } },
             new[] { new[] { 0x11 }, new[] { 0x20 }, new[] { 0x1f }, new[] { 0x1e }, new[] { 0x1d } },
-            new[] { new[] { 0x17 }, new[] { 0x26 }, new[] { 0x25 }, new[] { 0x24 }, new[] { 0x39, 0x1d } },
+            new[] { new[] { 0x17 }, new[] { 0x26 }, new[] { 0x25 }, new[] { 0x24 }, new[] { 0x39 } },
             new[] { new[] { 0xc8 }, new[] { 0xcd }, new[] { 0xd0 }, new[] { 0xcb }, new[] { 0x9d } },
         };
         // Escape toggles the pause.

@@ -84,9 +84,10 @@ namespace Tribes.Tests
         }
 
         // A game that no thread runs: the test calls the rounds itself.
-        public static ClientGUI1 Offline(int players, int dungeon)
+        public static ClientGUI1 Offline(int players, int dungeon, bool quartett = false)
         {
             ClientGUI1 form = new ClientGUI1();
+            form.bQuartett = quartett;
             form.PlayerMax = players;
             form.InitGameData();
             form.rand = new Random(7);

@@ -53,8 +53,15 @@ namespace Tribes.Tests
             return (ClientGUI1.HiScoreTyp)table[i];
         }
 
-        // Ends the running game with these scores, one a player, and waits for the initials.
-        private static void GameOver(ClientGUI1 form, params int[] scores)
+        // A row of HallOfFame.txt as the game saved it.
+        private static string SavedRow(Game game, int i)
+        {
+            return new StringEncryption().DeCodeString(File.ReadAllLines(Path.Combine(game.Folder, "HallOfFame.txt"))[i]).Trim();
+        }
+
+        // Ends the running game with these scores, one a player, and returns the phase that
+        // follows game over.
+        private static int GameOver(ClientGUI1 form, params int[] scores)
         {
             form.Phase = 9;
             Thread.Sleep(200);
@@ -66,7 +73,22 @@ namespace Tribes.Tests
                 player.HiScoreRank = -1;
                 form.Player[p] = player;
             }
-            Game.Until(() => form.Phase == 15);
+            Game.Until(() => form.Phase != 9);
+            return form.Phase;
+        }
+
+        // Starts a game for two from the attract pictures and waits until it runs.
+        private static void StartTwoPlayers(ClientGUI1 form)
+        {
+            Game.Until(() => form.Phase == 16 || form.Phase == 3);
+            Game.Tap(0x39); // Space
+            Game.Until(() => form.Phase == 10);
+        }
+
+        private static void Type(params int[] keys)
+        {
+            foreach (int key in keys)
+                Game.Tap(key);
         }
 
         [Fact]
@@ -89,7 +111,7 @@ namespace Tribes.Tests
 
                 // Game over with 9000 points: second on the local table, second on the world list.
                 Game.Until(() => form.Phase == 10);
-                GameOver(form, 9000);
+                Assert.Equal(15, GameOver(form, 9000));
                 Assert.Equal(9000, Row(form.HiScore, 1).Score);
 
                 Game.Tap(0xD0); // next letter: B
@@ -121,13 +143,11 @@ namespace Tribes.Tests
                 int[] fire = { 0x9C, 0x1D }; // keypad Enter, left Ctrl
                 for (int unranked = 0; unranked < 2; unranked++)
                 {
-                    Game.Until(() => form.Phase == 16 || form.Phase == 3);
-                    Game.Tap(0x39); // Space: a two-player game
-                    Game.Until(() => form.Phase == 10);
+                    StartTwoPlayers(form);
 
                     // Game over: the unranked player has 1500 points, less than the last row.
                     int score = 3000 + 1000 * unranked;
-                    GameOver(form, unranked == 0 ? 1500 : score, unranked == 1 ? 1500 : score);
+                    Assert.Equal(15, GameOver(form, unranked == 0 ? 1500 : score, unranked == 1 ? 1500 : score));
 
                     int ranked = fire[1 - unranked];
                     Game.Tap(fire[unranked]);
@@ -136,9 +156,76 @@ namespace Tribes.Tests
                     Game.Tap(ranked);
                     Game.Tap(ranked);
                     Game.Until(() => form.Phase != 15);
-                    string row = new StringEncryption().DeCodeString(File.ReadAllLines(Path.Combine(game.Folder, "HallOfFame.txt"))[4]);
-                    Assert.Equal(score + ";0;1;0", row.Trim());
+                    Assert.Equal(score + ";0;1;0", SavedRow(game, 4));
                 }
+            }
+        }
+
+        [Fact]
+        public void APlayerWhoseRowABetterPlayerMovesTypesIntoItsNewRow()
+        {
+            using (Game game = new Game())
+            {
+                ClientGUI1 form = game.Start();
+                // First player 1's row 3 moves to row 4, then its row 4 falls off the table.
+                int[][] scores = { new[] { 5000, 9000 }, new[] { 5500, 9500 } };
+                string[] lastRow = { "5000;1;0;0", "6000;0;0;0" };
+                for (int round = 0; round < 2; round++)
+                {
+                    StartTwoPlayers(form);
+                    Assert.Equal(15, GameOver(form, scores[round]));
+                    Type(0xD0, 0x9C, 0x9C, 0x9C); // player 1: B, A, A
+                    Type(0x1D, 0x1D, 0x1D); // player 2: A, A, A
+                    Game.Until(() => form.Phase != 15);
+                    Assert.Equal(scores[round][1] + ";0;0;0", SavedRow(game, 1));
+                    Assert.Equal(lastRow[round], SavedRow(game, 4));
+                }
+            }
+        }
+
+        [Fact]
+        public void InFourPlayerModePlayerTwosConfirmLeavesPlayerThreesLetter()
+        {
+            Game.Setting("Quartett", "true");
+            try
+            {
+                using (Game game = new Game())
+                {
+                    ClientGUI1 form = game.Start();
+                    Game.Until(() => form.Phase == 16);
+                    Game.Tap(0x39); // Space: player 3's fire, a game for three
+                    Game.Until(() => form.Phase == 10 && form.PlayerMax == 3);
+                    Assert.Equal(15, GameOver(form, 1500, 9000, 8500));
+                    Type(0x1D, 0x1D, 0x1D); // player 2: A, A, A
+                    Type(0x25, 0x39, 0x39, 0x39); // player 3: B, A, A
+                    Game.Until(() => form.Phase != 15);
+                    Assert.Equal("8500;1;0;0", SavedRow(game, 2));
+                }
+            }
+            finally
+            {
+                Game.Setting("Quartett", "false");
+            }
+        }
+
+        [Fact]
+        public void ADeathMatchScoreStaysOffTheTable()
+        {
+            Game.Setting("DeathMatch", "true");
+            try
+            {
+                using (Game game = new Game())
+                {
+                    ClientGUI1 form = game.Start();
+                    StartTwoPlayers(form);
+                    Assert.NotEqual(15, GameOver(form, 9000, 3000));
+                    Assert.Equal(8000, Row(form.HiScore, 1).Score);
+                    Assert.Equal(2000, Row(form.HiScore, 4).Score);
+                }
+            }
+            finally
+            {
+                Game.Setting("DeathMatch", "false");
             }
         }
 

@@ -92,6 +92,23 @@ namespace Tribes.Tests
             Assert.Equal(200, Game.Player(form, 0).Score);
         }
 
+        [Fact]
+        public void InFourPlayerModeLeftCtrlFiresOnlyPlayerTwosShot()
+        {
+            ClientGUI1 form = Game.Offline(3, 0, true);
+            for (int i = 1; i < 3; i++)
+            {
+                ClientGUI1.PlayerTyp player = Game.Player(form, i);
+                player.Modus = 3;
+                form.Player[i] = player;
+            }
+            Game.PressKey(0x1D, 1);
+            form.ReadUserInput();
+            Game.PressKey(0x1D, 0);
+            Assert.Equal(1, Game.Player(form, 1).fmode);
+            Assert.Equal(0, Game.Player(form, 2).fmode);
+        }
+
         // The layout on the board: the one whose maze rows 1..5 it holds.
         private static int Layout(ClientGUI1 form)
         {
