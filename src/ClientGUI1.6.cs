@@ -567,7 +567,7 @@ namespace Tribes
                         if (lst_Report.InvokeRequired)
                         {
                             SetTextCallback d = new SetTextCallback(Report);
-                            this.Invoke(d, new object[] { text });
+                            lst_Report.Invoke(d, new object[] { text });
                         }
                         else
                         {
