@@ -145,29 +145,21 @@ namespace Tribes
 
 
                 // The background colour follows the same 10-round cycle as the backdrop tiles:
-                // blue for state 0, black for 1, red for 2. The nested repeats of the same
-                // conditions are always true at this point.
+                // blue for state 0, black for 1, red for 2.
                 if (iDoubleScore > 10
                      && Phase == 10 && !bWizard && !bWorlord)
                 {
-                    if (!bWizard && !bWorlord)
+                    switch ((Round / 10) % 3)
                     {
-                        if (iDoubleScore > 10)
-                        {
-                            int ii = (Round / 10) % 3;
-                            switch (ii)
-                            {
-                                case 0:
-                                    SetVideoBackColor(0, 0, 255);
-                                    break;
-                                case 1:
-                                    SetVideoBackColor(0, 0, 0);
-                                    break;
-                                case 2:
-                                    SetVideoBackColor(255, 0, 0);
-                                    break;
-                            }
-                        }
+                        case 0:
+                            SetVideoBackColor(0, 0, 255);
+                            break;
+                        case 1:
+                            SetVideoBackColor(0, 0, 0);
+                            break;
+                        case 2:
+                            SetVideoBackColor(255, 0, 0);
+                            break;
                     }
 
                     // In windowed mode the form's BackColor changes along with the video
@@ -175,24 +167,17 @@ namespace Tribes
                     // backdrop tiles instead.
                     if (!bFull)
                     {
-                        if (!bWizard && !bWorlord)
+                        switch ((Round / 10) % 3)
                         {
-                            if (iDoubleScore > 10)
-                            {
-                                int ii = (Round / 10) % 3;
-                                switch (ii)
-                                {
-                                    case 0:
-                                        this.BackColor = Color.Blue;
-                                        break;
-                                    case 1:
-                                        this.BackColor = Color.Black;
-                                        break;
-                                    case 2:
-                                        this.BackColor = Color.Red;
-                                        break;
-                                }
-                            }
+                            case 0:
+                                this.BackColor = Color.Blue;
+                                break;
+                            case 1:
+                                this.BackColor = Color.Black;
+                                break;
+                            case 2:
+                                this.BackColor = Color.Red;
+                                break;
                         }
                     }
                     else
@@ -387,7 +372,7 @@ namespace Tribes
 
                     // Only modes 0 and 1 show a countdown; every other mode skips to the next
                     // player.
-                    switch ((int)Spieler.Modus)
+                    switch (Spieler.Modus)
                     {
                         case 0:
                         case 1: break;
@@ -514,7 +499,7 @@ namespace Tribes
                 for (int idx = 0; idx < PlayerMax; ++idx)
                 {
                     PlayerTyp Spieler = (PlayerTyp)Player[idx];
-                    switch ((int)Spieler.Modus)
+                    switch (Spieler.Modus)
                     {
                         case 2:
                         case 3:
@@ -637,7 +622,7 @@ namespace Tribes
                 for (int idx = 0; idx < MonsterMax; ++idx)
                 {
                     MonsterTyp Gegner = (MonsterTyp)Monster[idx];
-                    switch ((int)Gegner.Modus)
+                    switch (Gegner.Modus)
                     {
                         case 0:
                             {

@@ -423,8 +423,8 @@ namespace Tribes
 		public float GetAngle(int x1, int y1, int x2, int y2)
 		{
 			float angle = -1f;
-			float dx = (float)System.Math.Abs(x1 - x2);
-			float dy = (float)System.Math.Abs(y1 - y2);
+			float dx = System.Math.Abs(x1 - x2);
+			float dy = System.Math.Abs(y1 - y2);
 			int dir = 0;
 
 			if (x2 < x1)
@@ -451,7 +451,7 @@ namespace Tribes
 							{
 								if (dx > dy)
 								{
-									angle = this.dirz[dir] - (float)(dy / dx * 0.25f * 3.14159274f);
+									angle = this.dirz[dir] - dy / dx * 0.25f * 3.14159274f;
 								}
 								else
 								{
@@ -459,7 +459,7 @@ namespace Tribes
 									{
 										// This uses dirz[dir - 1], the straight neighbour, when
 										// the vertical delta is the larger one.
-										angle = this.dirz[dir - 1] - (float)(dx / dy * 0.25f * 3.14159274f);
+										angle = this.dirz[dir - 1] - dx / dy * 0.25f * 3.14159274f;
 									}
 								}
 							}
@@ -476,13 +476,13 @@ namespace Tribes
 							{
 								if (dx > dy)
 								{
-									angle = this.dirz[dir] + (float)(dy / dx * 0.25f * 3.14159274f);
+									angle = this.dirz[dir] + dy / dx * 0.25f * 3.14159274f;
 								}
 								else
 								{
 									if (dx < dy)
 									{
-										angle = this.dirz[0] + (float)(dx / dy * 0.25f * 3.14159274f);
+										angle = this.dirz[0] + dx / dy * 0.25f * 3.14159274f;
 									}
 								}
 							}
@@ -511,13 +511,13 @@ namespace Tribes
 							{
 								if (dx > dy)
 								{
-									angle = this.dirz[dir] - (float)(dy / dx * 0.25f * 3.14159274f);
+									angle = this.dirz[dir] - dy / dx * 0.25f * 3.14159274f;
 								}
 								else
 								{
 									if (dx < dy)
 									{
-										angle = this.dirz[dir - 1] - (float)(dx / dy * 0.25f * 3.14159274f);
+										angle = this.dirz[dir - 1] - dx / dy * 0.25f * 3.14159274f;
 									}
 								}
 							}
@@ -534,13 +534,13 @@ namespace Tribes
 							{
 								if (dx > dy)
 								{
-									angle = this.dirz[dir] - (float)(dy / dx * 0.25f * 3.14159274f);
+									angle = this.dirz[dir] - dy / dx * 0.25f * 3.14159274f;
 								}
 								else
 								{
 									if (dx < dy)
 									{
-										angle = this.dirz[dir - 1] + (float)(dx / dy * 0.25f * 3.14159274f);
+										angle = this.dirz[dir - 1] + dx / dy * 0.25f * 3.14159274f;
 									}
 								}
 							}
@@ -632,10 +632,7 @@ namespace Tribes
 							// typed.
 							for (int j = 4; j > i; j--)
 							{
-								ClientGUI1.HiScoreTyp target = (ClientGUI1.HiScoreTyp)this.HiScore[j];
-								ClientGUI1.HiScoreTyp source = (ClientGUI1.HiScoreTyp)this.HiScore[j - 1];
-								target = source;
-								this.HiScore[j] = target;
+								this.HiScore[j] = this.HiScore[j - 1];
 							}
 							entry.Score = player.Score;
 							entry.Char1 = -1;
@@ -664,8 +661,7 @@ namespace Tribes
 
 				if (TEST > 0)
 				{
-					string s = string.Concat("CheckHiScore", p + 1, " ", player.HiScoreRank);
-					this.Report(s);
+					this.Report(string.Concat("CheckHiScore", p + 1, " ", player.HiScoreRank));
 				}
 			}
 
@@ -683,10 +679,7 @@ namespace Tribes
 
 				if (this.TEST > 0)
 				{
-					if (this.TEST > 0)
-					{
-						this.Report(string.Concat("- TestModus:", this.TEST));
-					}
+					this.Report(string.Concat("- TestModus:", this.TEST));
 				}
 
 				this.InitGameData();

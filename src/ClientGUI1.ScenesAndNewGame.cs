@@ -20,13 +20,12 @@ namespace Tribes
 			GridY = 32*zoomFactor;
 
 			// Anzahl der Dungeonbilder
-			int tmpsize=this.TotalTiles;
 			// The buffer is reallocated only when TotalTiles changes. Every write below indexes it
 			// without bounds checks, so the outer catch swallows any overflow, and that frame is
 			// skipped.
-			if (visibleTiles==null || tmpsize != visibleTiles.Length)
+			if (visibleTiles==null || TotalTiles != visibleTiles.Length)
 			{
-				visibleTiles = new TileInstance[tmpsize];
+				visibleTiles = new TileInstance[TotalTiles];
 			}
 
 			// Beginn ohne sichtbare Polygone
@@ -847,11 +846,10 @@ namespace Tribes
             if (bDeathMatch)
             {
                 int START = 172;
-                int tmpX = START;
                 for (int ba = 0; ba < 4; ba++)
                 {
                     visibleTiles[I].TileIndex = 437 + ba;
-                    visibleTiles[I].X = tmpX + ba*32;
+                    visibleTiles[I].X = START + ba*32;
                     visibleTiles[I].Y = 0;
                     visibleTiles[I].Z = 0;
                     visibleTiles[I].Color = Color.White;

@@ -194,8 +194,6 @@ namespace Tribes
         private ClientGUI1.TileInstance[] visibleTiles;
         public int SoundCtr;
 
-        int tmph;
-        int tmph2;
         int IconAniCtr;
         private Icon Icon1;
         private Icon Icon2;

@@ -16,7 +16,6 @@ namespace Tribes
             // text-rendering setting.
             Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false);
             ClientGUI1 CONTROL = new ClientGUI1 ();
-            var TEST = CONTROL.TEST;
             Application.Run(CONTROL);
         }
     }
