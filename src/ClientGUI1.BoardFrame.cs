@@ -25,10 +25,10 @@ namespace Tribes
             // simply not sent to the renderer.
             try
             {
-                // Cell size in pixels. The factor 32 assumes 32-pixel tiles; with zoomFactor 1.0 a
+                // Cell size in pixels: one tile scaled by zoomFactor. With zoomFactor 1.0 a
                 // cell at column 3 starts at x = 96.
-                float zx = 32 * zoomFactor;
-                float zy = 32 * zoomFactor;
+                float zx = tileWidth * zoomFactor;
+                float zy = tileHeight * zoomFactor;
                 // Fixed capacity shared by every layer of one frame. There is no bounds check
                 // while appending, so a frame that needs more than 500 tiles throws
                 // IndexOutOfRangeException inside the try block.
@@ -613,10 +613,10 @@ namespace Tribes
 
 
                 // Origin of the small radar in pixels. Each board cell maps to 11 px from cell
-                // (3,3). This uses a fixed 32 rather than zy, so the radar does not follow
+                // (3,3). This uses tileHeight rather than zy, so the radar does not follow
                 // zoomFactor.
                 int iStoplightX = 190;
-                int iStoplightY = ((8+iGlobalHeight) * 32) + 3;
+                int iStoplightY = ((8+iGlobalHeight) * tileHeight) + 3;
 
                 // Monster
                 for (int idx = 0; idx < MonsterMax; ++idx)
@@ -888,7 +888,7 @@ namespace Tribes
                     {
 
                         visibleTiles[Index].TileIndex = 304 + X;
-                        visibleTiles[Index].X = 367 + X * 32;
+                        visibleTiles[Index].X = 367 + X * tileWidth;
                         visibleTiles[Index].Y = 0;
                         visibleTiles[Index].Z = 0.0f;
                         visibleTiles[Index].Color = Color.White;
@@ -985,7 +985,7 @@ namespace Tribes
                         {
 
                             visibleTiles[Index].TileIndex = 308 + X;
-                            visibleTiles[Index].X = 96 + X * 32 + 12;
+                            visibleTiles[Index].X = 96 + X * tileWidth + 12;
                             visibleTiles[Index].Y = 0;
                             visibleTiles[Index].Z = 0.0f;
                             visibleTiles[Index].Color = Color.White;
@@ -1034,7 +1034,7 @@ namespace Tribes
 
                         // The score column starts 75 px to the right of the rank. It uses the same
                         // right-aligned, tens-are-zero layout as the player scores.
-                        iWorldPlayerRank += 2 * 32 + 11;
+                        iWorldPlayerRank += 2 * tileWidth + 11;
                         visibleTiles[Index].TileIndex = iTileNr;
                         visibleTiles[Index].X = iWorldPlayerRank;
                         visibleTiles[Index].Y = iWorldPlayerPos;
@@ -1134,14 +1134,14 @@ namespace Tribes
                 // Death-match label, four tiles wide, across the top.
                 if (bDeathMatch)
                 {
-                    int iWorldPlayerRank = 5 * 32 + 12;
+                    int iWorldPlayerRank = 5 * tileWidth + 12;
 
 
                     for (int X = 0; X < 4; X++)
                     {
 
                         visibleTiles[Index].TileIndex = 437 + X;
-                        visibleTiles[Index].X = iWorldPlayerRank + X * 32;
+                        visibleTiles[Index].X = iWorldPlayerRank + X * tileWidth;
                         visibleTiles[Index].Y = 0;
                         visibleTiles[Index].Z = 0.0f;
                         visibleTiles[Index].Color = Color.White;

@@ -229,12 +229,12 @@ namespace Tribes
                 ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)Player[j];
                 if (player.Modus != 3 || player.PvsPImunCtr > 0)
                     continue;
-                int px = player.x * 32 + player.dx;
-                int py = player.y * 32 + player.dy;
-                int sx = monster.fx * 32 + monster.fdx + 16;
-                int sy = monster.fy * 32 + monster.fdy + 16;
+                int px = player.x * tileWidth + player.dx;
+                int py = player.y * tileHeight + player.dy;
+                int sx = monster.fx * tileWidth + monster.fdx + 16;
+                int sy = monster.fy * tileHeight + monster.fdy + 16;
                 bool shot = monster.fmode > 0 && sx >= px + 3 && sx <= px + 28 && sy >= py + 3 && sy <= py + 28;
-                bool touch = Math.Abs(monster.x * 32 + monster.dx - px) < 26 && Math.Abs(monster.y * 32 + monster.dy - py) < 26;
+                bool touch = Math.Abs(monster.x * tileWidth + monster.dx - px) < 26 && Math.Abs(monster.y * tileHeight + monster.dy - py) < 26;
                 if (shot || touch)
                 {
                     if (shot)

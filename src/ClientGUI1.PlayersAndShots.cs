@@ -491,8 +491,8 @@ namespace Tribes
                                     // Shot box in pixels: the tile origin plus offset, then
                                     // widened by a direction-specific beam rectangle, e.g. fdir 0
                                     // spans x+15..x+17, y+4..y+15.
-                                    shotLeft = shotRight = player.fx*32 + player.fdx;
-                                    shotTop = shotBottom = player.fy*32 + player.fdy;
+                                    shotLeft = shotRight = player.fx*tileWidth + player.fdx;
+                                    shotTop = shotBottom = player.fy*tileHeight + player.fdy;
                                     switch (player.fdir)
                                     {
                                         case 0:
@@ -533,8 +533,8 @@ namespace Tribes
                                                     int otherRight = 0;
                                                     int otherTop = 0;
                                                     int otherBottom = 0;
-                                                    otherLeft = otherRight = target.fx*32 + target.fdx;
-                                                    otherTop = otherBottom = target.fy*32 + target.fdy;
+                                                    otherLeft = otherRight = target.fx*tileWidth + target.fdx;
+                                                    otherTop = otherBottom = target.fy*tileHeight + target.fdy;
                                                     // The rival's box for fdir 3 differs from the
                                                     // own-shot box above, so head-on duels are tested
                                                     // with unequal rectangles.
@@ -596,10 +596,10 @@ namespace Tribes
                                                 {
                                                     // Players are hit on a 26x26 box inset 3 pixels
                                                     // inside their tile.
-                                                    int targetLeft = target.x*32 + target.dx + 3;
-                                                    int targetRight = target.x*32 + target.dx + 28;
-                                                    int targetTop = target.y*32 + target.dy + 3;
-                                                    int targetBottom = target.y*32 + target.dy + 28;
+                                                    int targetLeft = target.x*tileWidth + target.dx + 3;
+                                                    int targetRight = target.x*tileWidth + target.dx + 28;
+                                                    int targetTop = target.y*tileHeight + target.dy + 3;
+                                                    int targetBottom = target.y*tileHeight + target.dy + 28;
                                                     if (shotLeft <= targetRight && shotRight >= targetLeft && shotTop <= targetBottom &&
                                                         shotBottom >= targetTop)
                                                         if (target.PvsPImunCtr <= 0)
@@ -646,10 +646,10 @@ namespace Tribes
                                             ClientGUI1.MonsterTyp monster = (ClientGUI1.MonsterTyp) Monster[k];
                                             if (monster.Modus == 0)
                                             {
-                                                int monsterLeft = monster.x*32 + monster.dx + 3;
-                                                int monsterRight = monster.x*32 + monster.dx + 28;
-                                                int monsterTop = monster.y*32 + monster.dy + 3;
-                                                int monsterBottom = monster.y*32 + monster.dy + 28;
+                                                int monsterLeft = monster.x*tileWidth + monster.dx + 3;
+                                                int monsterRight = monster.x*tileWidth + monster.dx + 28;
+                                                int monsterTop = monster.y*tileHeight + monster.dy + 3;
+                                                int monsterBottom = monster.y*tileHeight + monster.dy + 28;
                                                 if (shotLeft <= monsterRight && shotRight >= monsterLeft && shotTop <= monsterBottom && shotBottom >= monsterTop)
                                                 {
                                                     player.fmode = 0;

@@ -16,8 +16,8 @@ namespace Tribes
 			int xx,yy;
 
 			float GridX,GridY;
-			GridX = 32*zoomFactor;
-			GridY = 32*zoomFactor;
+			GridX = tileWidth*zoomFactor;
+			GridY = tileHeight*zoomFactor;
 
 			// Anzahl der Dungeonbilder
 			// The buffer is reallocated only when TotalTiles changes. Every write below indexes it
@@ -834,7 +834,7 @@ namespace Tribes
                 for (int ba = 0; ba < 4; ba++)
                 {
                     visibleTiles[I].TileIndex = 304 + ba;
-                    visibleTiles[I].X = 367 +ba*32;
+                    visibleTiles[I].X = 367 +ba*tileWidth;
                     visibleTiles[I].Y = 0;
                     visibleTiles[I].Z = 0;
                     visibleTiles[I].Color = Color.White;
@@ -849,7 +849,7 @@ namespace Tribes
                 for (int ba = 0; ba < 4; ba++)
                 {
                     visibleTiles[I].TileIndex = 437 + ba;
-                    visibleTiles[I].X = START + ba*32;
+                    visibleTiles[I].X = START + ba*tileWidth;
                     visibleTiles[I].Y = 0;
                     visibleTiles[I].Z = 0;
                     visibleTiles[I].Color = Color.White;
