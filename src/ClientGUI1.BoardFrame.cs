@@ -8,7 +8,6 @@ namespace Tribes
 {
     public partial class ClientGUI1 : System.Windows.Forms.Form
     {
-        #region 4.5
         #region Methods
         /// <summary>
         /// Rebuilds the whole frame's tile list from game state, then hands it to the native
@@ -100,11 +99,9 @@ namespace Tribes
 
                             }
 
-                            iTileNr = -1;
-
-                            // DungeonHeader stores zero-based tile numbers. Adding 1 makes empty
-                            // cells 0 and -1 become 0 and 1 (wait, see next), so that the check
-                            // below can skip them.
+                            // DungeonHeader stores zero-based tile numbers. Adding 1 turns the
+                            // empty values -1 and 0 into 0 and 1, so that the check below can skip
+                            // them.
                             iTileNr = DungeonHeader[iY, ix] + 1;
                             // Only header values of 1 or more are drawn; values 0 and below are
                             // treated as empty.
@@ -1184,9 +1181,6 @@ namespace Tribes
                 }
             }
         }
-        #endregion
-
-
         #endregion
     }
 }
