@@ -119,7 +119,7 @@ namespace Tribes
 				player.Modus = 0;
 			}
 			player.dir2 = -1;
-			player.ShoundSound = -1;
+			player.ShotSound = -1;
 			player.CountDown = 0;
 			// Dungeons 3, 12 and 19 give a bonus life, but only to players who still have one. A
 			// player at 0 lives stays at 0.
@@ -178,7 +178,7 @@ namespace Tribes
 					player.Modus = 0;
 				}
 				player.dir2 = -1;
-				player.ShoundSound = -1;
+				player.ShotSound = -1;
 				player.CountDown = 0;
 				if (this.Dungeon == 3 || this.Dungeon == 12 || this.Dungeon == 19)
 				{
@@ -232,7 +232,7 @@ namespace Tribes
 					player.Modus = 0;
 				}
 				player.dir2 = -1;
-				player.ShoundSound = -1;
+				player.ShotSound = -1;
 				player.CountDown = 0;
 				if (this.Dungeon == 3 || this.Dungeon == 12 || this.Dungeon == 19)
 				{
@@ -282,7 +282,7 @@ namespace Tribes
 					player.Modus = 0;
 				}
 				player.dir2 = -1;
-				player.ShoundSound = -1;
+				player.ShotSound = -1;
 				player.CountDown = 0;
 				if (this.Dungeon == 3 || this.Dungeon == 12 || this.Dungeon == 19)
 				{

@@ -67,7 +67,7 @@ namespace Tribes
             public int fdy;
             public int fdir;
             public int fmode;
-            public int ShoundSound;
+            public int ShotSound;
             public int ShotSoundCtrCtr;
             public int ShotReload;
             public int ShotFrequency;

@@ -114,7 +114,7 @@ namespace Tribes
             {
                 bool fire;
                 int dir = ReadPlayerInput(i, out fire);
-                ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)Player[i];
+                PlayerTyp player = (PlayerTyp)Player[i];
                 switch (player.Modus)
                 {
                     case 0:
@@ -140,7 +140,7 @@ namespace Tribes
                             player.FireCtr = 4;
                             player.ShotReload = 12;
                             player.ShotFrequency = 48000;
-                            player.ShoundSound = PlayFightSound(player.x, player.y, 7);
+                            player.ShotSound = PlayFightSound(player.x, player.y, 7);
                         }
                         break;
                 }

@@ -26,7 +26,7 @@ namespace Tribes
             bool allOut = true;
             for (int i = 0; i < MonsterMax; i++)
             {
-                ClientGUI1.MonsterTyp monster = (ClientGUI1.MonsterTyp)Monster[i];
+                MonsterTyp monster = (MonsterTyp)Monster[i];
                 switch (monster.Modus)
                 {
                     case 0:
@@ -85,7 +85,7 @@ namespace Tribes
 
             if (allOut && !bWorluk)
             {
-                ClientGUI1.MonsterTyp worluk = (ClientGUI1.MonsterTyp)Monster[0];
+                MonsterTyp worluk = (MonsterTyp)Monster[0];
                 worluk.Typ = (int)MonsterType.Worluk;
                 PlaceMonster(ref worluk);
                 Monster[0] = worluk;
@@ -97,7 +97,7 @@ namespace Tribes
         }
 
         // A monster comes back at a random cell of the maze and materialises there (Modus 3).
-        private void PlaceMonster(ref ClientGUI1.MonsterTyp monster)
+        private void PlaceMonster(ref MonsterTyp monster)
         {
             monster.x = RandNext(2, 13);
             monster.y = RandNext(1, 7);
@@ -119,7 +119,7 @@ namespace Tribes
 
         // Mostly straight on, now and then a random free way; the Worluk makes for the gate on
         // its side, first to row 3, then outward.
-        private int MonsterDir(ClientGUI1.MonsterTyp monster)
+        private int MonsterDir(MonsterTyp monster)
         {
             int dir = monster.dir;
             if (monster.Typ == (int)MonsterType.Worluk && RandNext(3) != 0)
@@ -131,7 +131,7 @@ namespace Tribes
             return dir;
         }
 
-        private void MoveMonster(ref ClientGUI1.MonsterTyp monster)
+        private void MoveMonster(ref MonsterTyp monster)
         {
             if (monster.dx == 0 && monster.dy == 0)
             {
@@ -184,13 +184,13 @@ namespace Tribes
         }
 
         // Fires at a player in its line ahead, one shot at a time; the Worluk does not fire.
-        private void MonsterFire(ref ClientGUI1.MonsterTyp monster)
+        private void MonsterFire(ref MonsterTyp monster)
         {
             if (monster.fmode > 0 || monster.Typ == (int)MonsterType.Worluk)
                 return;
             for (int j = 0; j < PlayerMax; j++)
             {
-                ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)Player[j];
+                PlayerTyp player = (PlayerTyp)Player[j];
                 if (player.Modus == 3 && (player.x == monster.x || player.y == monster.y)
                     && GetDir4(monster.x, monster.y, player.x, player.y) == monster.dir * 2 && RandNext(4) == 0)
                 {
@@ -208,7 +208,7 @@ namespace Tribes
 
         // Moves the monster's shot 8 pixels, as WorkLaser moves the players' shots; the shot or
         // the monster's touch kills a player in Modus 3 that PvsPImunCtr does not protect.
-        private void MonsterShot(ref ClientGUI1.MonsterTyp monster)
+        private void MonsterShot(ref MonsterTyp monster)
         {
             if (monster.fmode > 0)
             {
@@ -226,7 +226,7 @@ namespace Tribes
 
             for (int j = 0; j < PlayerMax; j++)
             {
-                ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)Player[j];
+                PlayerTyp player = (PlayerTyp)Player[j];
                 if (player.Modus != 3 || player.PvsPImunCtr > 0)
                     continue;
                 int px = player.x * tileWidth + player.dx;

@@ -579,15 +579,15 @@ namespace Tribes
                                                             // The index is checked against the sound list before
                                                             // stopping; if the stop throws, the handle is simply
                                                             // dropped.
-                                                            if (target.ShoundSound >= 0 && GetSoundlistCount() > target.ShoundSound)
+                                                            if (target.ShotSound >= 0 && GetSoundlistCount() > target.ShotSound)
                                                             {
-                                                                StopSound(target.ShoundSound);
-                                                                target.ShoundSound = -1;
+                                                                StopSound(target.ShotSound);
+                                                                target.ShotSound = -1;
                                                             }
                                                         }
                                                         catch
                                                         {
-                                                            target.ShoundSound = -1;
+                                                            target.ShotSound = -1;
                                                         }
                                                         Player[j] = target;
                                                     }
@@ -748,7 +748,7 @@ namespace Tribes
                                             // argument ranges from 4 down to -16.
                                             if (player.fdx == 0 && player.fdy == 0)
                                             {
-                                                if (player.ShoundSound >= 0 && GetSoundlistCount() > player.ShoundSound)
+                                                if (player.ShotSound >= 0 && GetSoundlistCount() > player.ShotSound)
                                                 {
                                                     int nearest = 20;
                                                     for (int n = 0; n < PlayerMax; n++)
@@ -760,16 +760,16 @@ namespace Tribes
                                                             nearest = System.Math.Abs(player.fx - listener.x) +
                                                                     System.Math.Abs(player.fy - listener.y);
                                                     }
-                                                    ControlSound(player.fx, 4 - nearest, player.ShoundSound,
+                                                    ControlSound(player.fx, 4 - nearest, player.ShotSound,
                                                                  player.ShotFrequency);
                                                 }
                                                 else
-                                                    player.ShoundSound = -1;
+                                                    player.ShotSound = -1;
                                             }
                                         }
                                         catch
                                         {
-                                            player.ShoundSound = -1;
+                                            player.ShotSound = -1;
                                             if (TEST > 0)
                                                 Report("Exception Sound Effect");
                                         }
@@ -790,15 +790,15 @@ namespace Tribes
                         if (player.fmode == 0 && player.ShotSoundCtrCtr == 0)
                             try
                             {
-                                if (player.ShoundSound >= 0 && GetSoundlistCount() > player.ShoundSound)
+                                if (player.ShotSound >= 0 && GetSoundlistCount() > player.ShotSound)
                                 {
-                                    StopSound(player.ShoundSound);
-                                    player.ShoundSound = -1;
+                                    StopSound(player.ShotSound);
+                                    player.ShotSound = -1;
                                 }
                             }
                             catch
                             {
-                                player.ShoundSound = -1;
+                                player.ShotSound = -1;
                                 if (TEST > 0)
                                     Report("Exception Sound Stop");
                             }

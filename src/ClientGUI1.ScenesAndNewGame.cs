@@ -939,7 +939,7 @@ namespace Tribes
 			PlayerData.dir = 4;
 			PlayerData.Modus = 0;
 			PlayerData.dir2 = -1;
-			PlayerData.ShoundSound = -1;
+			PlayerData.ShotSound = -1;
 			Player.Add( PlayerData );
 
 			PlayerData = new PlayerTyp();
@@ -949,7 +949,7 @@ namespace Tribes
 			PlayerData.dir = 4;
 			PlayerData.Modus = 0;
 			PlayerData.dir2 = -1;
-			PlayerData.ShoundSound = -1;
+			PlayerData.ShotSound = -1;
 			Player.Add( PlayerData );
 
 			if (bQuartett)
@@ -961,7 +961,7 @@ namespace Tribes
 				PlayerData.dir = 4;
 				PlayerData.Modus = 0;
 				PlayerData.dir2 = -1;
-				PlayerData.ShoundSound = -1;
+				PlayerData.ShotSound = -1;
 				Player.Add( PlayerData );
 
 				PlayerData = new PlayerTyp();
@@ -971,7 +971,7 @@ namespace Tribes
 				PlayerData.dir = 4;
 				PlayerData.Modus = 0;
 				PlayerData.dir2 = -1;
-				PlayerData.ShoundSound = -1;
+				PlayerData.ShotSound = -1;
 				Player.Add( PlayerData );
 			}
 
@@ -1016,7 +1016,7 @@ namespace Tribes
 		// Zufälliges Dungeonfeld einladen
 		public void RandomDungeon()
 		{
-			int tmp = Dungeon;
+			int layout = Dungeon;
 			bool found;
 			int idx;
 
@@ -1026,7 +1026,7 @@ namespace Tribes
 			// comes from indices 0 to 6; otherwise it comes from 7 to 14.
 			if (Dungeon == 3 || Dungeon == 12 || Dungeon > 14)
 			{
-				tmp = Dungeon;
+				layout = Dungeon;
 			}
 			else if (Dungeon < 7)
 			{
@@ -1040,7 +1040,7 @@ namespace Tribes
 					if (!DungeonsDone[idx])
 					{
 						DungeonsDone[idx] = true;
-						tmp = idx;
+						layout = idx;
 						found = true;
 					}
 				}
@@ -1057,7 +1057,7 @@ namespace Tribes
 					if (!DungeonsDone[idx])
 					{
 						DungeonsDone[idx] = true;
-						tmp = idx;
+						layout = idx;
 						found = true;
 					}
 				}
@@ -1069,15 +1069,15 @@ namespace Tribes
 				{
 					// Stored values of zero or less become Stern1. A positive value v becomes
 					// TileIndex v+1, so the stored data is offset by one from the enum.
-					if (Dungeons[tmp, Y1, X1] > 0)
+					if (Dungeons[layout, Y1, X1] > 0)
 					{
 						// Row 7, columns 5 to 9 keep the tiles of the current Dungeon rather than
-						// of the picked layout tmp, so that strip of the board stays the same
+						// of the picked layout, so that strip of the board stays the same
 						// whatever layout is chosen.
 						if(Y1==7 && X1>=5 && X1<=9)
 							gameBoard[X1, Y1].Ground = (TileIndex)(Dungeons[Dungeon, Y1, X1] + 1);
 						else
-							gameBoard[X1, Y1].Ground = (TileIndex)(Dungeons[tmp, Y1, X1] + 1);
+							gameBoard[X1, Y1].Ground = (TileIndex)(Dungeons[layout, Y1, X1] + 1);
 					}
 					else
 					{
@@ -1087,7 +1087,7 @@ namespace Tribes
 					gameBoard[X1, Y1].Foreground = TileIndex.Stern1;
 				}
 			}
-			Report("RandomDungeon" + Dungeon + "<-" + tmp);
+			Report("RandomDungeon" + Dungeon + "<-" + layout);
 		}
 
 		// Neuen Spieler beginnen

@@ -14,7 +14,7 @@ namespace Tribes
         // holds the entries, the life columns and the banner; rows 8 and 9 the scores and radar.
         public const int MAXX = 15;
         public const int MAXY = 10;
-        public ClientGUI1.TileLocation[,] gameBoard = new ClientGUI1.TileLocation[MAXX, MAXY];
+        public TileLocation[,] gameBoard = new TileLocation[MAXX, MAXY];
         public float zoomFactor = 1.0f;
         // Anzahl der Dungeonbilder: 450 board tiles, then eight pictures of 150 tiles.
         public int TotalTiles = 1650;

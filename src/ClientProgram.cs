@@ -15,8 +15,8 @@ namespace Tribes
             // Both calls must precede creating any window, or Windows Forms throws on the
             // text-rendering setting.
             Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false);
-            ClientGUI1 CONTROL = new ClientGUI1 ();
-            Application.Run(CONTROL);
+            ClientGUI1 form = new ClientGUI1 ();
+            Application.Run(form);
         }
     }
 }
