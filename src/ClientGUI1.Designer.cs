@@ -155,12 +155,12 @@ namespace Tribes
             this.Name = "ClientGUI1";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Wizard of Wor 2012 V1.2";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.ClientGUI1_Load);
             this.Shown += new System.EventHandler(this.ClientGUI1_Shown);
             this.Activated += new System.EventHandler(this.ClientGUI1_Activated);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ClientGUI1_FormClosed);
             this.Move += new System.EventHandler(this.ClientGUI1_Move);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ClientGUI1_FormClosing);
             this.Resize += new System.EventHandler(this.ClientGUI1_Resize);
             this.pan_Report.ResumeLayout(false);
             this.pan_Report.PerformLayout();

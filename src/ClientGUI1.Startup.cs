@@ -51,7 +51,7 @@ namespace Tribes
             InitializeComponent();
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void ClientGUI1_Load(object sender, EventArgs e)
         {
             TEST = Convert.ToInt32(ConfigurationManager.AppSettings["TEST"] ?? "0");
             DETAIL = Convert.ToInt32(ConfigurationManager.AppSettings["DETAIL"] ?? "0");
@@ -128,7 +128,7 @@ namespace Tribes
             }
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void ClientGUI1_FormClosing(object sender, FormClosingEventArgs e)
         {
             WorkerAlive = false;
             timer1.Stop();

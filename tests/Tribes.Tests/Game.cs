@@ -145,7 +145,7 @@ namespace Tribes.Tests
             }
         }
 
-        // Sets one appSettings entry of the config file that Form1_Load reads.
+        // Sets one appSettings entry of the config file that ClientGUI1_Load reads.
         public static void Setting(string key, string value)
         {
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
