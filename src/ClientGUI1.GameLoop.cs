@@ -572,10 +572,10 @@ namespace Tribes
 
 			for (int i = 0; i < this.PlayerMax; i++)
 			{
-				ClientGUI1.PlayerTyp playerTyp = (ClientGUI1.PlayerTyp)this.Player[i];
-				if (System.Math.Abs(x - playerTyp.x) + System.Math.Abs(y - playerTyp.y) < distance)
+				ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)this.Player[i];
+				if (System.Math.Abs(x - player.x) + System.Math.Abs(y - player.y) < distance)
 				{
-					distance = System.Math.Abs(x - playerTyp.x) + System.Math.Abs(y - playerTyp.y);
+					distance = System.Math.Abs(x - player.x) + System.Math.Abs(y - player.y);
 				}
 			}
 
@@ -1021,11 +1021,11 @@ namespace Tribes
 
 							for (int p = 0; p < this.PlayerMax; p++)
 							{
-								ClientGUI1.PlayerTyp playerTyp = (ClientGUI1.PlayerTyp)this.Player[p];
+								ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)this.Player[p];
 
-								if (playerTyp.HiScoreRank >= 0)
+								if (player.HiScoreRank >= 0)
 								{
-									ClientGUI1.HiScoreTyp entry = (ClientGUI1.HiScoreTyp)this.HiScore[playerTyp.HiScoreRank];
+									ClientGUI1.HiScoreTyp entry = (ClientGUI1.HiScoreTyp)this.HiScore[player.HiScoreRank];
 
 									// The phase waits until every ranked player has filled the
 									// third initial.

@@ -815,15 +815,14 @@ namespace Tribes
         public int GetFreeDir(int x, int y)
         {
             int result = 0;
-            bool flag = false;
-            while (!flag)
+            bool found = false;
+            while (!found)
             {
                 result = RandNext(4);
                 if (FreeWay(x, y, result, false) == 0)
                 {
-                    int num = FreeWay(x + dirx[result*2], y + diry[result*2], result, false);
-                    if (num != 4)
-                        flag = true;
+                    if (FreeWay(x + dirx[result*2], y + diry[result*2], result, false) != 4)
+                        found = true;
                 }
             }
             return result;
