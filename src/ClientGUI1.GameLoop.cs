@@ -19,7 +19,7 @@ namespace Tribes
 			// MonsterMax, capped at MonsterTotal.
 			if (this.Dungeon > 14)
 			{
-				if ((this.MonsterMax = this.MonsterMax + 1) > this.MonsterTotal)
+				if (++this.MonsterMax > this.MonsterTotal)
 				{
 					this.MonsterMax = this.MonsterTotal;
 				}
@@ -48,7 +48,7 @@ namespace Tribes
 					// After 998 tries the clash check is skipped and the last random cell is kept
 					// even if it clashes. This stops the loop from running forever when MonsterMax
 					// is too large for the free blocks.
-					if ((tries = tries + 1) < 999)
+					if (++tries < 999)
 					{
 						for (j = 0; j < i; j++)
 						{
@@ -103,7 +103,7 @@ namespace Tribes
 				this.gameBoard[1, 7].Middle = ClientGUI1.TileIndex.Stern1;
 				this.gameBoard[2, 7].Middle = ClientGUI1.TileIndex.Stern1;
 				this.gameBoard[2, 7].Ground = ClientGUI1.TileIndex.Stern2;
-				this.gameBoard[2, 6].Ground = (ClientGUI1.TileIndex)9;
+				this.gameBoard[2, 6].Ground = ClientGUI1.TileIndex.Free2;
 			}
 
 			ClientGUI1.PlayerTyp player = (ClientGUI1.PlayerTyp)this.Player[0];
@@ -135,29 +135,29 @@ namespace Tribes
 			// start cell. A player with no lives gets the marker tiles instead.
 			if (player.Live > 4)
 			{
-				this.gameBoard[13, 4].Middle = (ClientGUI1.TileIndex)22;
+				this.gameBoard[13, 4].Middle = ClientGUI1.TileIndex.PfeilLauf1_v;
 			}
 			if (player.Live > 3)
 			{
-				this.gameBoard[13, 5].Middle = (ClientGUI1.TileIndex)22;
+				this.gameBoard[13, 5].Middle = ClientGUI1.TileIndex.PfeilLauf1_v;
 			}
 			if (player.Live > 2)
 			{
-				this.gameBoard[13, 6].Middle = (ClientGUI1.TileIndex)22;
+				this.gameBoard[13, 6].Middle = ClientGUI1.TileIndex.PfeilLauf1_v;
 			}
 			if (player.Live > 1)
 			{
-				this.gameBoard[13, 7].Middle = (ClientGUI1.TileIndex)22;
+				this.gameBoard[13, 7].Middle = ClientGUI1.TileIndex.PfeilLauf1_v;
 			}
 
 			if (player.Live > 0)
 			{
-				this.gameBoard[12, 7].Middle = (ClientGUI1.TileIndex)22;
+				this.gameBoard[12, 7].Middle = ClientGUI1.TileIndex.PfeilLauf1_v;
 			}
 			else
 			{
 				this.gameBoard[12, 7].Ground = ClientGUI1.TileIndex.Stern2;
-				this.gameBoard[12, 6].Ground = (ClientGUI1.TileIndex)11;
+				this.gameBoard[12, 6].Ground = ClientGUI1.TileIndex.Free1;
 			}
 
 			// PlayerTyp is read as a copy, so it must be stored back into Player before the next
@@ -190,29 +190,29 @@ namespace Tribes
 
 				if (player.Live > 0)
 				{
-					this.gameBoard[2, 7].Middle = (ClientGUI1.TileIndex)21;
+					this.gameBoard[2, 7].Middle = ClientGUI1.TileIndex.PfeilLauf1_h;
 				}
 				else
 				{
 					this.gameBoard[2, 7].Ground = ClientGUI1.TileIndex.Stern2;
-					this.gameBoard[2, 6].Ground = (ClientGUI1.TileIndex)9;
+					this.gameBoard[2, 6].Ground = ClientGUI1.TileIndex.Free2;
 				}
 
 				if (player.Live > 1)
 				{
-					this.gameBoard[1, 7].Middle = (ClientGUI1.TileIndex)21;
+					this.gameBoard[1, 7].Middle = ClientGUI1.TileIndex.PfeilLauf1_h;
 				}
 				if (player.Live > 2)
 				{
-					this.gameBoard[1, 6].Middle = (ClientGUI1.TileIndex)21;
+					this.gameBoard[1, 6].Middle = ClientGUI1.TileIndex.PfeilLauf1_h;
 				}
 				if (player.Live > 3)
 				{
-					this.gameBoard[1, 5].Middle = (ClientGUI1.TileIndex)21;
+					this.gameBoard[1, 5].Middle = ClientGUI1.TileIndex.PfeilLauf1_h;
 				}
 				if (player.Live > 4)
 				{
-					this.gameBoard[1, 4].Middle = (ClientGUI1.TileIndex)21;
+					this.gameBoard[1, 4].Middle = ClientGUI1.TileIndex.PfeilLauf1_h;
 				}
 
 				this.Player[1] = player;
@@ -249,7 +249,7 @@ namespace Tribes
 				else
 				{
 					this.gameBoard[2, 0].Ground = ClientGUI1.TileIndex.Stern2;
-					this.gameBoard[2, 1].Ground = (ClientGUI1.TileIndex)12;
+					this.gameBoard[2, 1].Ground = ClientGUI1.TileIndex.Free3;
 				}
 
 				if (player.Live > 1)
@@ -312,7 +312,7 @@ namespace Tribes
 				else
 				{
 					this.gameBoard[12, 0].Ground = ClientGUI1.TileIndex.Stern2;
-					this.gameBoard[12, 1].Ground = (ClientGUI1.TileIndex)10;
+					this.gameBoard[12, 1].Ground = ClientGUI1.TileIndex.Free4;
 				}
 
 				this.Player[3] = player;
@@ -716,7 +716,7 @@ namespace Tribes
 							{
 								// Each wait loop leaves early if another thread changes Phase.
 								// That is why Phase is checked again before the next phase is set.
-								if ((counter = counter + 1) >= 6)
+								if (++counter >= 6)
 								{
 									break;
 								}
@@ -755,7 +755,7 @@ namespace Tribes
 
 							while (this.WorkerAlive)
 							{
-								if ((monsterCounter = monsterCounter + 1) >= 6)
+								if (++monsterCounter >= 6)
 								{
 									break;
 								}
@@ -795,7 +795,7 @@ namespace Tribes
 
 									while (this.WorkerAlive)
 									{
-										if ((lastGameCounter = lastGameCounter + 1) >= 5)
+										if (++lastGameCounter >= 5)
 										{
 											break;
 										}
@@ -846,7 +846,7 @@ namespace Tribes
 							}
 
 							int readyCounter = 0;
-							while (this.WorkerAlive && (readyCounter = readyCounter + 1) < 3)
+							while (this.WorkerAlive && ++readyCounter < 3)
 							{
 								Thread.Sleep(1000);
 							}
@@ -862,7 +862,7 @@ namespace Tribes
 
 							int goCounter = 0;
 
-							while (this.WorkerAlive && (goCounter = goCounter + 1) < 3)
+							while (this.WorkerAlive && ++goCounter < 3)
 							{
 								Thread.Sleep(1000);
 							}
@@ -885,7 +885,7 @@ namespace Tribes
 
 							int waitTicks = 64;
 
-							while (this.WorkerAlive && (waitTicks = waitTicks - 1) >= 0 && this.Phase == 9)
+							while (this.WorkerAlive && --waitTicks >= 0 && this.Phase == 9)
 							{
 								Thread.Sleep(50);
 								this.ReadInterludeInput();
@@ -894,7 +894,7 @@ namespace Tribes
 							ClientGUI1.PlayLobbySound(0);
 							waitTicks = 60;
 
-							while (this.WorkerAlive && (waitTicks = waitTicks - 1) >= 0 && this.Phase == 9)
+							while (this.WorkerAlive && --waitTicks >= 0 && this.Phase == 9)
 							{
 								Thread.Sleep(50);
 								this.ReadInterludeInput();
@@ -942,7 +942,7 @@ namespace Tribes
 
 							ClientGUI1.PlayLobbySound(0);
 							int readyTicks = 40;
-							while (WorkerAlive && (readyTicks = readyTicks - 1) >= 0 && Phase == 11)
+							while (WorkerAlive && --readyTicks >= 0 && Phase == 11)
 							{
 								System.Threading.Thread.Sleep(50);
 								ReadInterludeInput();
@@ -958,7 +958,7 @@ namespace Tribes
 							}
 
 							int goTicks = 40;
-							while (this.WorkerAlive && (goTicks = goTicks - 1) >= 0 && this.Phase == 12)
+							while (this.WorkerAlive && --goTicks >= 0 && this.Phase == 12)
 							{
 								Thread.Sleep(50);
 								this.ReadInterludeInput();
@@ -1007,7 +1007,7 @@ namespace Tribes
 
 							ClientGUI1.PlayLobbySound(18);
 							int doubleTicks = 80;
-							while (this.WorkerAlive && (doubleTicks = doubleTicks - 1) >= 0 && this.Phase == 13)
+							while (this.WorkerAlive && --doubleTicks >= 0 && this.Phase == 13)
 							{
 								Thread.Sleep(50);
 								this.ReadInterludeInput();
@@ -1117,7 +1117,7 @@ namespace Tribes
 							// Blinking changes the form colour only in windowed mode, but the
 							// video back colour changes in both modes. Both are reset to black
 							// afterwards.
-							while (this.WorkerAlive && (blink = blink + 1) < 40 && this.Phase == 16)
+							while (this.WorkerAlive && ++blink < 40 && this.Phase == 16)
 							{
 								if (bBlink || this.bStart)
 								{
@@ -1207,7 +1207,7 @@ namespace Tribes
 							{
 								ClientGUI1.PlayLobbySound(4);
 							}
-							while (this.WorkerAlive && (counter = counter + 1) < 50)
+							while (this.WorkerAlive && ++counter < 50)
 							{
 								if (this.Phase != 17)
 								{
@@ -1246,7 +1246,7 @@ namespace Tribes
 							{
 								ClientGUI1.PlayLoopSound(7, 0, 24);
 							}
-							while (this.WorkerAlive && (counter = counter + 1) < 50)
+							while (this.WorkerAlive && ++counter < 50)
 							{
 								if (this.Phase != 18)
 								{

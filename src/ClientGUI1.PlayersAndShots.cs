@@ -20,7 +20,7 @@ namespace Tribes
                 iDoubleScore--;
 
             if (ReopenTimer > 0)
-                if ((ReopenTimer = ReopenTimer - 1) == 0)
+                if (--ReopenTimer == 0)
                 {
                     // Gates reopen only on the tick the timer steps from 1 to 0; a timer already
                     // at 0 is left alone.
