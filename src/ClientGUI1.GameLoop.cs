@@ -12,7 +12,7 @@ namespace Tribes
 
 			if (TEST > 0)
 			{
-				this.Report(string.Concat("NewLevel:", this.Dungeon + 1));
+				this.Report("NewLevel:" + (this.Dungeon + 1));
 			}
 
 			// From the sixteenth dungeon on (Dungeon of 15 or more), each new level adds one to
@@ -661,7 +661,7 @@ namespace Tribes
 
 				if (TEST > 0)
 				{
-					this.Report(string.Concat("CheckHiScore", p + 1, " ", player.HiScoreRank));
+					this.Report("CheckHiScore" + (p + 1) + " " + player.HiScoreRank);
 				}
 			}
 
@@ -679,7 +679,7 @@ namespace Tribes
 
 				if (this.TEST > 0)
 				{
-					this.Report(string.Concat("- TestModus:", this.TEST));
+					this.Report("- TestModus:" + this.TEST);
 				}
 
 				this.InitGameData();
@@ -869,7 +869,7 @@ namespace Tribes
 
 							if (this.TEST > 0)
 							{
-								this.Report(string.Concat("Phase 10: RUN ", this.PlayerMax, " Player"));
+								this.Report("Phase 10: RUN " + this.PlayerMax + " Player");
 							}
 
 							this.Phase = 10;
@@ -1053,7 +1053,7 @@ namespace Tribes
 									{
 										ClientGUI1.HiScoreTyp hiScore = (ClientGUI1.HiScoreTyp)this.HiScore[i];
 
-										string line = string.Concat(new object[] { hiScore.Score, ";", hiScore.Char1, ";", hiScore.Char2, ";", hiScore.Char3, "\n" });
+										string line = hiScore.Score + ";" + hiScore.Char1 + ";" + hiScore.Char2 + ";" + hiScore.Char3 + "\n";
 										if (this.TEST > 0)
 										{
 											this.Report(line);

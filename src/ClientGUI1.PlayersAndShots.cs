@@ -48,8 +48,7 @@ namespace Tribes
                             {
                                 if (TEST > 0)
                                 {
-                                    object[] parts = new object[] {"Player ", i + 1, " CountDown ", 10 - player.CountDown/20};
-                                    Report(string.Concat(parts));
+                                    Report("Player " + (i + 1) + " CountDown " + (10 - player.CountDown/20));
                                 }
                                 if (10 - player.CountDown/20 == 0)
                                 {
@@ -627,8 +626,7 @@ namespace Tribes
                                                         {
                                                             if (TEST > 0)
                                                             {
-                                                                object[] parts = new object[] {"Player ", j + 1, " Imun:", target.PvsPImunCtr};
-                                                                Report(string.Concat(parts));
+                                                                Report("Player " + (j + 1) + " Imun:" + target.PvsPImunCtr);
                                                             }
                                                             PlayFightSound(target.x, target.y, 5);
                                                         }
