@@ -1042,12 +1042,11 @@ namespace Tribes
 								try
 								{
 									StringEncryption stringEncryption = new StringEncryption();
-									System.IO.StreamWriter streamWriter = null;
 									// FileMode.Create replaces the file each time. Only the five
 									// local rows are written, each line encoded by
 									// StringEncryption.
 									System.IO.FileStream fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-									streamWriter = new System.IO.StreamWriter(fileStream, System.Text.Encoding.Default);
+									System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(fileStream, System.Text.Encoding.Default);
 
 									for (int i = 0; i < 5; i++)
 									{
@@ -1066,10 +1065,9 @@ namespace Tribes
 								}
 								catch (System.Exception ex)
 								{
-									System.Exception exception = ex;
 									if (this.TEST > 0)
 									{
-										this.Report("Error saving " + fileName + " " + exception.Message);
+										this.Report("Error saving " + fileName + " " + ex.Message);
 									}
 								}
 
